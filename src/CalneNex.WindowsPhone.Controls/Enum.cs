@@ -1,0 +1,10 @@
+namespace CalneNex.WindowsPhone.Controls
+{
+    public enum InputMode
+    {
+        Pinyin,
+        Wubi,
+        Zhengma,
+        Cangjie
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalneNex.WindowsPhone.Controls.Extensions
+{
+    enum ManipulationType
+    {
+        Click,
+        SlidingLeft,
+        SlidingUp,
+        SlidingRight,
+        SlidingDown
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalneNex.WindowsPhone.Controls
+{
+    enum WordSource
+    {
+        Raw,
+        System,
+        User
+    }
+}
