@@ -199,6 +199,7 @@ namespace CalneNex.WindowsPhone.Controls
                     {
                         using (var isoWriter = new StreamWriter(isoStream, Encoding.UTF8))
                         {
+                            isoWriter.NewLine = "\r\n";
                             foreach (var pair in this.rawUser)
                             {
                                 isoWriter.WriteLine(pair.Key + " " + pair.Value);
