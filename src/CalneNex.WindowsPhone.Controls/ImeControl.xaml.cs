@@ -366,6 +366,7 @@ namespace CalneNex.WindowsPhone.Controls
             textBox.GotFocus += ime.textBox_GotFocus;
             textBox.LostFocus += ime.textBox_LostFocus;
             textBox.SelectionChanged += ime.textBox_SelectionChanged;
+            ime.textBox_SelectionChanged(textBox, null);
             if (object.Equals(FocusManager.GetFocusedElement(), textBox))
             {
                 ime.Visibility = Visibility.Visible;
