@@ -132,6 +132,7 @@ namespace CalneNex.WindowsPhone.Controls
                         this.txtInputCode.TextChanged -= txtInputCode_TextChanged;
                         this.txtInputCode.Text = string.Empty;
                         this.txtInputCode.TextChanged += txtInputCode_TextChanged;
+                        this.lastInputCode = string.Empty;
                         this.TextBox.Text = this.TextBox.Text.Substring(0, this.textBoxSelectionStart) + e.InputCode + this.TextBox.Text.Substring(this.textBoxSelectionStart + this.textBoxSelectionLength);
                         this.TextBox.SelectionStart = this.textBoxSelectionStart + e.InputCode.Length;
                     }

@@ -15,14 +15,15 @@ namespace InputToolkit.Tests
         public void EachInputModeGivesItsOwnWords()
         {
             var page = new PhonePage();
-            foreach (var (mode, keys) in new[] { (InputMode.Wubi, "wqiy "), (InputMode.Zhengma, "zmya "), (InputMode.Cangjie, "hqi "), (InputMode.Pinyin, "zhong ") })
+            foreach (var (mode, keys) in new[] { (InputMode.Wubi, "wqiy w w "), (InputMode.Zhengma, "zmya "), (InputMode.Cangjie, "hqi "), (InputMode.Pinyin, "zhong ") })
             {
+                // a one-letter code typed again after its word is listed again
                 page.Ime.InputMode = mode;
                 Phone.Type(keys);
                 Assert.Equal(mode, DictionaryController.InputMode);
             }
 
-            Assert.Equal("你好我中", page.TextBox.Text);
+            Assert.Equal("你人人好我中", page.TextBox.Text);
         }
 
         [Fact]
