@@ -14,10 +14,10 @@ namespace InputToolkit.Tests
         [Fact]
         public void EachInputModeGivesItsOwnWords()
         {
+            // Wubi's one-letter code w, typed again after its word, lists that word again
             var page = new PhonePage();
             foreach (var (mode, keys) in new[] { (InputMode.Wubi, "wqiy w w "), (InputMode.Zhengma, "zmya "), (InputMode.Cangjie, "hqi "), (InputMode.Pinyin, "zhong ") })
             {
-                // a one-letter code typed again after its word is listed again
                 page.Ime.InputMode = mode;
                 Phone.Type(keys);
                 Assert.Equal(mode, DictionaryController.InputMode);
