@@ -36,7 +36,7 @@ namespace CalneNex.WindowsPhone.Controls
             }
 
             // 绑定新对象的事件
-            if (e.NewValue != null)
+            if (e.NewValue != null && ime.IsEnabled)
             {
                 RegisterTextBoxEvent((TextBox)e.NewValue, ime);
             }

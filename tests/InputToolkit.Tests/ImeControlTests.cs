@@ -84,6 +84,14 @@ namespace InputToolkit.Tests
             Phone.Type("ni ");
             Assert.Equal("你", other.Text);
             Assert.Equal(Visibility.Visible, ime.Visibility);
+
+            // a TextBox given while disabled is attached once, when enabled: each key counts once
+            ime.IsEnabled = false;
+            ime.TextBox = textBox;
+            ime.IsEnabled = true;
+            textBox.Focus();
+            Phone.Type("ni ");
+            Assert.Equal("ab你c你", textBox.Text);
         }
 
         [Fact]
