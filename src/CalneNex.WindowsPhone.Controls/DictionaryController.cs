@@ -138,9 +138,9 @@ namespace CalneNex.WindowsPhone.Controls
                 this.rawSystem.Clear();
                 this.cacheSystem.Clear();
 
-                using (var streams = Application.GetResourceStream(new System.Uri("InputToolkit;component/Dictionaries/" + inputMode.ToString() + ".dic", System.UriKind.Relative)).Stream)
+                using (var stream = Application.GetResourceStream(new System.Uri("InputToolkit;component/Dictionaries/" + inputMode.ToString() + ".dic", System.UriKind.Relative)).Stream)
                 {
-                    using (var reader = new StreamReader(streams))
+                    using (var reader = new StreamReader(stream))
                     {
                         LoadDict(reader.ReadToEnd(), ref this.rawSystem);
                     }
